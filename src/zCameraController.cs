@@ -170,9 +170,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             trans *= 10;
             Quaternion rot1 = new Quaternion(up, trans * delta.X);
             Quaternion rot2 = new Quaternion(up2, trans * delta.Y);
-            // Adding two quaternions does not compose the rotations the way Rotate's product does;
-            // the sum is used as the rotation matrix input here.
-            Quaternion rot = rot1 + rot2;
+            Quaternion rot = rot1 * rot2;
             Matrix3D mat = new Matrix3D();
             mat.Rotate(rot);
             Vector3D lu = mat.Transform(Camera.UpDirection);
@@ -433,12 +431,11 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
                 adif2.BeginAnimation(DiffuseMaterial.ColorProperty, difback);
 
                 SolidColorBrush checkMe2 = (SolidColorBrush)(aspec1.Brush);
-                // The brushes receive the opposite animation to their materials, back and material
-                // being swapped. The casts require each Brush to be a SolidColorBrush.
-                checkMe2.BeginAnimation(SolidColorBrush.ColorProperty, back);
+                // The casts require each Brush to be a SolidColorBrush.
+                checkMe2.BeginAnimation(SolidColorBrush.ColorProperty, material);
 
                 SolidColorBrush checkMe3 = (SolidColorBrush)(aspec2.Brush);
-                checkMe3.BeginAnimation(SolidColorBrush.ColorProperty, material);
+                checkMe3.BeginAnimation(SolidColorBrush.ColorProperty, back);
 
                 SolidColorBrush checkMe4 = (SolidColorBrush)(adif1.Brush);
                 checkMe4.BeginAnimation(SolidColorBrush.ColorProperty, difmaterial);
