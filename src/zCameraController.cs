@@ -28,8 +28,9 @@ namespace WpfControlLibrary1
         /// name, so renaming a property changes which branch it reaches.
         /// </summary>
         public static readonly DependencyProperty _ZoomProp = DependencyProperty.Register("_ZoomProp",
-           typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
-            new PropertyChangedCallback(OnCurrentReadingChanged)));
+           typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(0.0,
+            new PropertyChangedCallback(OnCurrentReadingChanged),
+            new CoerceValueCallback((d, value) => (double)value > 0 ? value : DependencyProperty.UnsetValue)));
 
         public static readonly DependencyProperty _RotateXProp = DependencyProperty.Register("_RotateXProp",
 typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
@@ -93,6 +94,11 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
                     if (checkMe != null)
                     {
                         Camera = checkMe;
+                        // A rotation set before the camera was found is applied now.
+                        if (_RotateX != oldX || _RotateY != oldY)
+                        {
+                            zSpin();
+                        }
                     }
                     // The scale is looked up even when no camera was found.
                     tryGetScale();
@@ -107,6 +113,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             {
                 FrameworkElement _Parent = (FrameworkElement)this.Parent;
                 scaler = (ScaleTransform3D)_Parent.FindName("ScaleX");
+                tZoom();
             }
             catch { }
         }
@@ -121,8 +128,8 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             set
             {
                 // Values of 0 or less never reach the dependency property, so the scale never
-                // collapses or flips. A binding that writes the property directly bypasses this
-                // check.
+                // collapses or flips. The coerce callback rejects them when a binding writes the
+                // property directly.
                 if (value > 0)
                 {
                     SetValue(_ZoomProp, value);
@@ -144,12 +151,14 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             {
                 double xDif = _RotateX - oldX;
                 double yDif = _RotateY - oldY;
-                oldX = _RotateX;
-                oldY = _RotateY;
                 var vector = new Vector(xDif, yDif);
                 // The camera always orbits the world origin.
                 var point = new Point3D(0f, 0f, 0f);
                 Rotate(vector, point);
+                // Updated only once the camera has turned, so a change made before it was found
+                // is not lost.
+                oldX = _RotateX;
+                oldY = _RotateY;
             }
             catch { }
         }
@@ -281,8 +290,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
 
                     Trace.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " - " + logmessage);
                     Trace.Flush();
-                    // Trace.Close closes every registered listener, not only this one.
-                    Trace.Close();
+                    listener.Close();
                     Trace.Listeners.Remove(listener);
                 }
             }
@@ -345,6 +353,8 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
         private void AnimationControl_Loaded(object sender, RoutedEventArgs e)
         {
             getMaterial();
+            // Drops the value cleared on unload, so the alarm takes its source's value again.
+            InvalidateProperty(AlarmTriggerProp);
         }
 
         void getMaterial()
@@ -377,8 +387,8 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
         private void AnimationControl_Unloaded(object sender, RoutedEventArgs e)
         {
             // Clearing the alarm on unload stops the restart cycle, so a control that is no longer
-            // shown does not keep animating.
-            AlarmTrigger = false;
+            // shown does not keep animating. SetCurrentValue keeps a binding on AlarmTrigger.
+            SetCurrentValue(AlarmTriggerProp, false);
             ThreadBool = false;
         }
 
