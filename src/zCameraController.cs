@@ -29,16 +29,16 @@ namespace WpfControlLibrary1
         /// </summary>
         public static readonly DependencyProperty _ZoomProp = DependencyProperty.Register("_ZoomProp",
            typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(0.0,
-            new PropertyChangedCallback(OnCurrentReadingChanged),
+            new PropertyChangedCallback(OnControllerPropertyChanged),
             new CoerceValueCallback((d, value) => (double)value > 0 ? value : DependencyProperty.UnsetValue)));
 
         public static readonly DependencyProperty _RotateXProp = DependencyProperty.Register("_RotateXProp",
 typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
- new PropertyChangedCallback(OnCurrentReadingChanged)));
+ new PropertyChangedCallback(OnControllerPropertyChanged)));
         private ScaleTransform3D scaler = null;
         public static readonly DependencyProperty _RotateYProp = DependencyProperty.Register("_RotateYProp",
 typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
- new PropertyChangedCallback(OnCurrentReadingChanged)));
+ new PropertyChangedCallback(OnControllerPropertyChanged)));
         /// <summary>
         /// Every log entry is appended to this fixed path; if the file cannot be opened the entry
         /// is dropped silently.
@@ -251,7 +251,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
         }
 
 
-        private static void OnCurrentReadingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnControllerPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             try
             {
@@ -308,7 +308,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
     {
         public static readonly DependencyProperty AlarmTriggerProp = DependencyProperty.Register("AlarmTriggerProp",
             typeof(bool), typeof(AnimationControl), new FrameworkPropertyMetadata(
-        new PropertyChangedCallback(OnCurrentReadingChanged)));
+        new PropertyChangedCallback(OnAlarmTriggerChanged)));
 
         DispatcherTimer timer = new DispatcherTimer();
 
@@ -528,7 +528,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             ChangeColor();
 
         }
-        private static void OnCurrentReadingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnAlarmTriggerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
 
             try
