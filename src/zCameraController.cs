@@ -335,7 +335,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
         ColorAnimation difback = new ColorAnimation();
         ColorAnimation difmaterial = new ColorAnimation();
         ColorAnimation material = new ColorAnimation();
-        private bool ThreadBool = false;
+        private bool alarmActive = false;
         public AnimationControl()
         {
             Height = 0;
@@ -389,7 +389,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             // Clearing the alarm on unload stops the restart cycle, so a control that is no longer
             // shown does not keep animating. SetCurrentValue keeps a binding on AlarmTrigger.
             SetCurrentValue(AlarmTriggerProp, false);
-            ThreadBool = false;
+            alarmActive = false;
         }
 
         private void back_Completed(object sender, EventArgs e)
@@ -516,7 +516,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             {
                 // Only restarts the flash while the alarm is active, so timer ticks after the
                 // alarm is switched off do nothing.
-                if (ThreadBool)
+                if (alarmActive)
                 {
                     TriggerOn();
                 }
@@ -540,14 +540,14 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
                 {
                     if ((bool)e.NewValue == true)
                     {
-                        // TriggerOn runs before ThreadBool is set, so the first flash does not
+                        // TriggerOn runs before alarmActive is set, so the first flash does not
                         // depend on it; the later timer restarts do.
                         control.TriggerOn();
-                        control.ThreadBool = true;
+                        control.alarmActive = true;
                     }
                     else
                     {
-                        control.ThreadBool = false;
+                        control.alarmActive = false;
                         control.TriggerOff();
                     }
 
