@@ -403,29 +403,29 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             {
 
                 // The flash colour is fixed here; the Ani* brush properties are not read.
-                Color _AniBack = Color.FromRgb((byte)(222), (byte)(82), (byte)(71));
+                Color flashColor = Color.FromRgb(222, 82, 71);
                 TimeSpan time = new TimeSpan(0, 0, 0, 0, 450);
 
                 back = new ColorAnimation();
                 // The Default* brushes must be set before the alarm turns on. A null brush throws,
                 // and the catch skips the flash.
                 back.From = DefaultBack.Color;
-                back.To = _AniBack;
+                back.To = flashColor;
                 back.Duration = time;
 
                 back.AutoReverse = true;
                 difback = new ColorAnimation();
                 difback.From = DefaultDifBack.Color;
-                difback.To = _AniBack;
+                difback.To = flashColor;
                 difback.Duration = time;
                 difback.AutoReverse = true;
                 difmaterial.From = DefaultDifMaterial.Color;
-                difmaterial.To = _AniBack;
+                difmaterial.To = flashColor;
                 difmaterial.Duration = time;
                 difmaterial.AutoReverse = true;
                 material = new ColorAnimation();
                 material.From = DefaultMaterial.Color;
-                material.To = _AniBack;
+                material.To = flashColor;
                 material.Duration = time;
                 material.AutoReverse = true;
                 // The lookup is retried in case the named materials were not yet in scope at load
