@@ -90,10 +90,10 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
 
                     // If no camera with that name is found, Camera stays null and the later rotate
                     // calls throw inside their catch blocks, so nothing moves.
-                    PerspectiveCamera checkMe = (PerspectiveCamera)(_Parent.FindName("PersCam"));
-                    if (checkMe != null)
+                    PerspectiveCamera foundCamera = (PerspectiveCamera)(_Parent.FindName("PersCam"));
+                    if (foundCamera != null)
                     {
-                        Camera = checkMe;
+                        Camera = foundCamera;
                         // A rotation set before the camera was found is applied now.
                         if (_RotateX != oldX || _RotateY != oldY)
                         {
