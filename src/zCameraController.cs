@@ -166,19 +166,19 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
         {
             Vector3D right = new Vector3D(0, 0, 0);
             Vector3D lookdir = target - Camera.Position;
-            Vector3D up = Camera.UpDirection;
+            Vector3D yawAxis = Camera.UpDirection;
             Vector3D lookdir2 = Camera.LookDirection;
             lookdir2.Normalize();
 
-            Vector3D up2 = Vector3D.CrossProduct(lookdir2, Camera.UpDirection);
-            up2.Normalize();
+            Vector3D pitchAxis = Vector3D.CrossProduct(lookdir2, Camera.UpDirection);
+            pitchAxis.Normalize();
 
             // -0.5 times 10 gives -5, so each unit of delta turns the camera 5 degrees the
             // opposite way.
             double trans = -0.5;
             trans *= 10;
-            Quaternion rot1 = new Quaternion(up, trans * delta.X);
-            Quaternion rot2 = new Quaternion(up2, trans * delta.Y);
+            Quaternion rot1 = new Quaternion(yawAxis, trans * delta.X);
+            Quaternion rot2 = new Quaternion(pitchAxis, trans * delta.Y);
             Quaternion rot = rot1 * rot2;
             Matrix3D mat = new Matrix3D();
             mat.Rotate(rot);
@@ -206,18 +206,18 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
             // that point.
             Vector3D right = new Vector3D(0, 0, 0);
             Vector3D position = rotateAround - Camera.Position;
-            Vector3D LookDirectioni = Camera.UpDirection;
+            Vector3D yawAxis = Camera.UpDirection;
             Vector3D LookDirection2 = Camera.LookDirection;
             LookDirection2.Normalize();
             // Camera right axis: the cross product of look and up, used as the pitch axis.
-            Vector3D LookDirectionx = Vector3D.CrossProduct(LookDirection2, Camera.UpDirection);
-            LookDirectionx.Normalize();
+            Vector3D pitchAxis = Vector3D.CrossProduct(LookDirection2, Camera.UpDirection);
+            pitchAxis.Normalize();
             // Same -5 degrees per unit of delta as Translate. A drag of (1, 0) yaws the camera by
             // -5 degrees about its up vector.
             double rotFact = -.50;
             rotFact = rotFact * 10;
-            Quaternion rot1 = new Quaternion(LookDirectioni, rotFact * delta.X);
-            Quaternion rot2 = new Quaternion(LookDirectionx, rotFact * delta.Y);
+            Quaternion rot1 = new Quaternion(yawAxis, rotFact * delta.X);
+            Quaternion rot2 = new Quaternion(pitchAxis, rotFact * delta.Y);
             // The product applies the pitch and yaw together as one rotation. Swapping the order
             // of rot1 and rot2 changes the result.
             Quaternion rot = rot1 * rot2;
