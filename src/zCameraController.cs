@@ -440,18 +440,14 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
                 adif1.BeginAnimation(DiffuseMaterial.ColorProperty, difmaterial);
                 adif2.BeginAnimation(DiffuseMaterial.ColorProperty, difback);
 
-                SolidColorBrush checkMe2 = (SolidColorBrush)(aspec1.Brush);
                 // The casts require each Brush to be a SolidColorBrush.
-                checkMe2.BeginAnimation(SolidColorBrush.ColorProperty, material);
+                ((SolidColorBrush)aspec1.Brush).BeginAnimation(SolidColorBrush.ColorProperty, material);
 
-                SolidColorBrush checkMe3 = (SolidColorBrush)(aspec2.Brush);
-                checkMe3.BeginAnimation(SolidColorBrush.ColorProperty, back);
+                ((SolidColorBrush)aspec2.Brush).BeginAnimation(SolidColorBrush.ColorProperty, back);
 
-                SolidColorBrush checkMe4 = (SolidColorBrush)(adif1.Brush);
-                checkMe4.BeginAnimation(SolidColorBrush.ColorProperty, difmaterial);
+                ((SolidColorBrush)adif1.Brush).BeginAnimation(SolidColorBrush.ColorProperty, difmaterial);
 
-                SolidColorBrush checkMe5 = (SolidColorBrush)(adif2.Brush);
-                checkMe5.BeginAnimation(SolidColorBrush.ColorProperty, difback);
+                ((SolidColorBrush)adif2.Brush).BeginAnimation(SolidColorBrush.ColorProperty, difback);
                 back.Completed += new EventHandler(back_Completed);
                 timer.Start();
             }
