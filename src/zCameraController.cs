@@ -153,7 +153,7 @@ typeof(double), typeof(zCameraController), new FrameworkPropertyMetadata(
                 double yDif = _RotateY - oldY;
                 var vector = new Vector(xDif, yDif);
                 // The camera always orbits the world origin.
-                var point = new Point3D(0f, 0f, 0f);
+                var point = new Point3D(0, 0, 0);
                 Rotate(vector, point);
                 // Updated only once the camera has turned, so a change made before it was found
                 // is not lost.
